@@ -94,6 +94,8 @@ namespace DBHandler
       {
          // Closing with an uncommitted transaction ends it on the connection.
          if (c_conn.State != ConnectionState.Closed) c_conn.Close();
+         c_tran = null;
+         c_cmd.Transaction = null;
       }
 
       public bool Commit()
@@ -104,6 +106,8 @@ namespace DBHandler
             try 
             {
                c_tran.Commit();
+               c_tran = null;
+               c_cmd.Transaction = null;
                return true;
             }
             catch (Exception exc)
@@ -236,6 +240,9 @@ namespace DBHandler
          {
             // wrapper of the command
             OleDbDataAdapter da = new OleDbDataAdapter(aCommandText, c_conn);
+            // in case of launch a transaction
+            if (c_tran != null)
+               da.SelectCommand.Transaction = c_tran;
             DataSet ds = new DataSet();
             da.Fill(ds);
             return ds;
@@ -261,6 +268,9 @@ namespace DBHandler
          {
             // wrapper of the command
             OleDbDataAdapter da = new OleDbDataAdapter(aCommandText, c_conn);
+            // in case of launch a transaction
+            if (c_tran != null)
+               da.SelectCommand.Transaction = c_tran;
             DataSet ds = new DataSet();
             da.Fill(ds, aTableName);
             return ds;
@@ -289,6 +299,9 @@ namespace DBHandler
          {
             // wrapper of the command
             OleDbDataAdapter da = new OleDbDataAdapter(aCommandText, c_conn);
+            // in case of launch a transaction
+            if (c_tran != null)
+               da.SelectCommand.Transaction = c_tran;
             da.Fill(ds, aTableName);
             return ds;
          }
@@ -329,6 +342,8 @@ namespace DBHandler
             try 
             {
                c_tran.Rollback();
+               c_tran = null;
+               c_cmd.Transaction = null;
                return true;
             }
             catch (Exception exc)

@@ -89,13 +89,21 @@ public class OleDBHandlerTests
       db.BeginTransaction();
       Assert.True(db.ExecuteNonQuery("INSERT INTO tran_t VALUES (1)"));
       Assert.True(db.Commit());
+      Assert.Equal(1L, db.ExecuteScalar("SELECT count(*) FROM tran_t"));
       db.Close();
       db.BeginTransaction(IsolationLevel.Serializable);
       Assert.Equal("serializable", db.ExecuteScalar("SHOW transaction_isolation"));
       Assert.True(db.ExecuteNonQuery("INSERT INTO tran_t VALUES (2)"));
+      Assert.Equal(2, db.ExecuteWithQuery("SELECT v FROM tran_t").Tables[0].Rows.Count);
+      Assert.Equal(2, db.ExecuteWithQuery("SELECT v FROM tran_t", "t").Tables["t"].Rows.Count);
+      Assert.Equal(2, db.ExecuteWithQuery("SELECT v FROM tran_t", new DataSet(), "t").Tables["t"].Rows.Count);
       Assert.True(db.RollBack());
       Assert.Equal(1L, db.ExecuteScalar("SELECT count(*) FROM tran_t"));
       db.Close();
+      // A transaction that Close ended leaves later calls outside any transaction.
+      db.BeginTransaction();
+      db.Close();
+      Assert.Equal(1L, db.ExecuteScalar("SELECT count(*) FROM tran_t"));
    }
 
    [Fact]

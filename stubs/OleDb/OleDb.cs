@@ -9,6 +9,7 @@ namespace System.Data.OleDb
    {
       string c_connectString;
       internal NpgsqlConnection c_conn;
+      internal OleDbTransaction c_tran;
 
       /// <summary>
       /// Takes an OLE DB connection string; its Provider entry names this stand-in, so it is dropped.
@@ -48,24 +49,38 @@ namespace System.Data.OleDb
          c_conn = conn;
       }
 
-      public OleDbTransaction BeginTransaction() => new OleDbTransaction(c_conn.BeginTransaction());
+      public OleDbTransaction BeginTransaction() =>
+         c_tran = new OleDbTransaction(this, c_conn.BeginTransaction());
 
       public OleDbTransaction BeginTransaction(IsolationLevel aLevel) =>
-         new OleDbTransaction(c_conn.BeginTransaction(aLevel));
+         c_tran = new OleDbTransaction(this, c_conn.BeginTransaction(aLevel));
    }
 
    public class OleDbTransaction
    {
       internal NpgsqlTransaction c_tran;
+      OleDbConnection c_conn;
 
-      internal OleDbTransaction(NpgsqlTransaction aTran)
+      internal OleDbTransaction(OleDbConnection aConnection, NpgsqlTransaction aTran)
       {
+         c_conn = aConnection;
          c_tran = aTran;
       }
 
-      public void Commit() => c_tran.Commit();
+      /// <summary>
+      /// Ends the transaction, so that the connection has none pending.
+      /// </summary>
+      public void Commit()
+      {
+         c_tran.Commit();
+         c_conn.c_tran = null;
+      }
 
-      public void Rollback() => c_tran.Rollback();
+      public void Rollback()
+      {
+         c_tran.Rollback();
+         c_conn.c_tran = null;
+      }
    }
 
    public class OleDbCommand
@@ -85,7 +100,8 @@ namespace System.Data.OleDb
       public OleDbConnection Connection { get; set; }
 
       /// <summary>
-      /// Not handed on: PostgreSQL runs every command of a connection inside its open transaction.
+      /// As in OLE DB, it must be the connection's pending transaction, and null when none is
+      /// pending; PostgreSQL then runs the command inside that transaction.
       /// </summary>
       public OleDbTransaction Transaction { get; set; }
 
@@ -103,8 +119,12 @@ namespace System.Data.OleDb
 
       public OleDbDataReader ExecuteReader() => new OleDbDataReader(Bind().ExecuteReader());
 
-      NpgsqlCommand Bind()
+      internal NpgsqlCommand Bind()
       {
+         OleDbTransaction pending = Connection.c_tran;
+         if (pending?.c_tran.Connection != Connection.c_conn) pending = null;
+         if (Transaction != pending)
+            throw new InvalidOperationException("The command's Transaction is not the pending one.");
          c_cmd.Connection = Connection.c_conn;
          return c_cmd;
       }
@@ -128,15 +148,17 @@ namespace System.Data.OleDb
 
    public class OleDbDataAdapter
    {
-      NpgsqlDataAdapter c_adapter;
-
       public OleDbDataAdapter(string aCommandText, OleDbConnection aConnection)
       {
-         c_adapter = new NpgsqlDataAdapter(aCommandText, aConnection.c_conn);
+         SelectCommand = new OleDbCommand(aCommandText, aConnection);
       }
 
-      public int Fill(DataSet aDataSet) => c_adapter.Fill(aDataSet);
+      public OleDbCommand SelectCommand { get; }
 
-      public int Fill(DataSet aDataSet, string aTableName) => c_adapter.Fill(aDataSet, aTableName);
+      public int Fill(DataSet aDataSet) =>
+         new NpgsqlDataAdapter(SelectCommand.Bind()).Fill(aDataSet);
+
+      public int Fill(DataSet aDataSet, string aTableName) =>
+         new NpgsqlDataAdapter(SelectCommand.Bind()).Fill(aDataSet, aTableName);
    }
 }
