@@ -9,6 +9,9 @@ namespace System.Data.OleDb
    {
       string c_connectString;
       internal NpgsqlConnection c_conn;
+      /// <summary>
+      /// The pending transaction; whatever ends it sets this back to null.
+      /// </summary>
       internal OleDbTransaction c_tran;
 
       /// <summary>
@@ -34,6 +37,7 @@ namespace System.Data.OleDb
       {
          c_conn.Close();
          c_conn = new NpgsqlConnection(c_connectString);
+         c_tran = null;
       }
 
       /// <summary>
@@ -47,6 +51,7 @@ namespace System.Data.OleDb
          conn.Open();
          c_conn.Close();
          c_conn = conn;
+         c_tran = null;
       }
 
       public OleDbTransaction BeginTransaction() =>
@@ -67,9 +72,6 @@ namespace System.Data.OleDb
          c_tran = aTran;
       }
 
-      /// <summary>
-      /// Ends the transaction, so that the connection has none pending.
-      /// </summary>
       public void Commit()
       {
          c_tran.Commit();
@@ -121,9 +123,7 @@ namespace System.Data.OleDb
 
       internal NpgsqlCommand Bind()
       {
-         OleDbTransaction pending = Connection.c_tran;
-         if (pending?.c_tran.Connection != Connection.c_conn) pending = null;
-         if (Transaction != pending)
+         if (Transaction != Connection.c_tran)
             throw new InvalidOperationException("The command's Transaction is not the pending one.");
          c_cmd.Connection = Connection.c_conn;
          return c_cmd;
