@@ -123,8 +123,8 @@ namespace DBHandler
       {
          // Execute a command that won't have result sets
 
-         bool flag = c_conn.State == ConnectionState.Closed;
-         if (flag) c_conn.Open();
+         bool wasClosed = c_conn.State == ConnectionState.Closed;
+         if (wasClosed) c_conn.Open();
          
          // The caller's command is rebound to this handler's connection; any connection it had
          // before is replaced.
@@ -146,15 +146,15 @@ namespace DBHandler
          }
          finally
          {
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
       public bool ExecuteNonQuery(string aCommandText)
       {
          // connect with database
-         bool flag = c_conn.State == ConnectionState.Closed;
-         if (flag) c_conn.Open();
+         bool wasClosed = c_conn.State == ConnectionState.Closed;
+         if (wasClosed) c_conn.Open();
 
          // wrap the command
          c_cmd.CommandText = aCommandText;
@@ -171,7 +171,7 @@ namespace DBHandler
          }
          finally
          {
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
@@ -207,8 +207,8 @@ namespace DBHandler
       public object ExecuteScalar(string aCommandText)
       {
          // connect with database
-			bool flag = c_conn.State == ConnectionState.Closed;
-			if (flag) c_conn.Open();
+			bool wasClosed = c_conn.State == ConnectionState.Closed;
+			if (wasClosed) c_conn.Open();
 
 			// wrapper of the command
 			c_cmd.CommandText = aCommandText;
@@ -226,7 +226,7 @@ namespace DBHandler
          finally
          {
             // Close connection
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
@@ -234,8 +234,8 @@ namespace DBHandler
       public DataSet ExecuteWithQuery(string aCommandText) 
       {
          // connect with database
-         bool flag = c_conn.State == ConnectionState.Closed;
-         if (flag) c_conn.Open();
+         bool wasClosed = c_conn.State == ConnectionState.Closed;
+         if (wasClosed) c_conn.Open();
          try
          {
             // wrapper of the command
@@ -255,15 +255,15 @@ namespace DBHandler
          finally
          {
             // Close connection
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
       public DataSet ExecuteWithQuery(string aCommandText, string aTableName) 
       {
          // connect with database
-         bool flag = c_conn.State == ConnectionState.Closed;
-         if (flag) c_conn.Open();
+         bool wasClosed = c_conn.State == ConnectionState.Closed;
+         if (wasClosed) c_conn.Open();
          try
          {
             // wrapper of the command
@@ -283,7 +283,7 @@ namespace DBHandler
          finally
          {
             // Close connection
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
@@ -293,8 +293,8 @@ namespace DBHandler
       public DataSet ExecuteWithQuery(string aCommandText, DataSet ds, string aTableName) 
       {
          // connect with database
-         bool flag = c_conn.State == ConnectionState.Closed;
-         if (flag) c_conn.Open();
+         bool wasClosed = c_conn.State == ConnectionState.Closed;
+         if (wasClosed) c_conn.Open();
          try
          {
             // wrapper of the command
@@ -313,7 +313,7 @@ namespace DBHandler
          finally
          {
             // Close connection
-            if (flag) c_conn.Close();
+            if (wasClosed) c_conn.Close();
          }
       }
 
